@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace FWUpdate
+{
+    class Devices
+    {
+        private Dictionary<string, Device> deviceList;
+
+        private Devices()
+        {
+            deviceList = new Dictionary<string,Device>();
+
+            Device lumina = new Device();
+            lumina.ShortName = "Lumina";
+            lumina.LongName = "Lumina";
+            lumina.IdentOffset = int.Parse("100", NumberStyles.HexNumber);
+            deviceList.Add(lumina.ShortName, lumina);
+        }
+        public Dictionary<string, Device> GetDeviceList()
+        {
+            return deviceList;
+        }
+        public static Devices InitDeviceList()
+        {
+            Devices dev = new Devices();
+
+            return dev;
+        }
+        public Device GetByShortName(string shortName)
+        {
+            foreach (KeyValuePair<string, Device> map in deviceList)
+            {
+                if (map.Key.ToLower() == shortName.ToLower())
+                {
+                    return map.Value;
+                }
+            }
+            return null;
+        }
+    }
+}
