@@ -26,10 +26,16 @@ namespace FWUpdate.Tests
             Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device");
             MountPoint = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drive");
             Directory.CreateDirectory(Folder);
-            Run("sh", string.Format("\"{0}\" 1.2 \"{1}\" \"{2}\"", Path.Combine(Stubs, "device.sh"), Path.Combine(Folder, "firmware.bin"), MountPoint));
+            Connect("1.2", "\"" + MountPoint + "\"");
         }
 
-        public static void Run(string file, string arguments)
+        // Writes the device's firmware.bin of that version with stubs/device.sh, mounting the drive when a mount point is given.
+        public void Connect(string version, string mountPoint)
+        {
+            Run("sh", string.Format("\"{0}\" {1} \"{2}\" {3}", Path.Combine(Stubs, "device.sh"), version, Path.Combine(Folder, "firmware.bin"), mountPoint));
+        }
+
+        private static void Run(string file, string arguments)
         {
             using (Process p = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }))
             {
@@ -57,7 +63,7 @@ namespace FWUpdate.Tests
 
         private byte[] ConnectDevice(string version)
         {
-            DeviceDrive.Run("sh", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(drive.Stubs, "device.sh"), version, Path.Combine(drive.Folder, "firmware.bin")));
+            drive.Connect(version, "");
             return ReadDrive();
         }
 
