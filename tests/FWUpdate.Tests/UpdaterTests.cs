@@ -26,13 +26,13 @@ namespace FWUpdate.Tests
             Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device");
             MountPoint = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drive");
             Directory.CreateDirectory(Folder);
-            Connect("1.2", "\"" + MountPoint + "\"");
+            Connect("1.2", MountPoint);
         }
 
         // Writes the device's firmware.bin of that version with stubs/device.sh, mounting the drive when a mount point is given.
         public void Connect(string version, string mountPoint)
         {
-            Run("sh", string.Format("\"{0}\" {1} \"{2}\" {3}", Path.Combine(Stubs, "device.sh"), version, Path.Combine(Folder, "firmware.bin"), mountPoint));
+            Run("sh", string.Format("\"{0}\" {1} \"{2}\" \"{3}\"", Path.Combine(Stubs, "device.sh"), version, Path.Combine(Folder, "firmware.bin"), mountPoint));
         }
 
         private static void Run(string file, string arguments)
