@@ -59,6 +59,8 @@ namespace FWUpdate.Tests
         public UpdaterTests(DeviceDrive drive)
         {
             this.drive = drive;
+            // The program makes its folders at start; on a new machine a test may look in them first.
+            Directory.CreateDirectory(Path.Combine(appData, "FirmwareBackup"));
         }
 
         private byte[] ConnectDevice(string version)
