@@ -252,6 +252,8 @@ namespace FWUpdate
             resp.Close();
 
             #endregion
+            versionToUpdate = new FirmwareInfo();
+            reinstallSameVersion = false;
             String[] splitResp = targetResponse.Split(new char[] { '\n' });
             foreach (string uriInfo in splitResp)
             {
@@ -316,6 +318,7 @@ namespace FWUpdate
         }
         private bool getCurrentFirmwareVersion(string fileName)
         {
+            currentVersion = new FirmwareInfo();
             using (BinaryReader reader = new BinaryReader(File.Open(fileName, FileMode.Open)))
             {
                 foreach (KeyValuePair<string, Device> dev in knownDevices.GetDeviceList())

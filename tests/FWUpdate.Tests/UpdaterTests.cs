@@ -15,7 +15,12 @@ namespace FWUpdate.Tests
         public readonly string Folder;
         public readonly string MountPoint;
 
-        public DeviceDrive()
+        public DeviceDrive() : this("", "1.2")
+        {
+        }
+
+        // Another drive, mounted after those made before it: "device" and "drive" with that suffix.
+        internal DeviceDrive(string suffix, string version)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(dir, "stubs")))
@@ -23,10 +28,10 @@ namespace FWUpdate.Tests
                 dir = Path.GetDirectoryName(dir);
             }
             Stubs = Path.Combine(dir, "stubs");
-            Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device");
-            MountPoint = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drive");
+            Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "device" + suffix);
+            MountPoint = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "drive" + suffix);
             Directory.CreateDirectory(Folder);
-            Connect("1.2", MountPoint);
+            Connect(version, MountPoint);
         }
 
         // Writes the device's firmware.bin of that version with stubs/device.sh, mounting the drive when a mount point is given.
@@ -74,14 +79,14 @@ namespace FWUpdate.Tests
             return File.ReadAllBytes(Path.Combine(drive.MountPoint, "firmware.bin"));
         }
 
-        // Runs the updater, with the update server stand-in on the port of this project's App.config when withServer is set.
-        private string RunUpdater(bool withServer)
+        // Runs the updater, with the update server stand-in serving serverFolder on the port of this project's App.config when one is given.
+        private string RunUpdater(string serverFolder)
         {
             Process server = null;
-            if (withServer)
+            if (serverFolder != null)
             {
                 int port = new Uri("http://" + ConfigurationManager.AppSettings["FirmwareUpdateURL"]).Port;
-                server = Process.Start(new ProcessStartInfo("python3", string.Format("-m http.server {0} --bind 127.0.0.1 --directory \"{1}\"", port, Path.Combine(drive.Stubs, "server"))) { UseShellExecute = false, RedirectStandardError = true });
+                server = Process.Start(new ProcessStartInfo("python3", string.Format("-m http.server {0} --bind 127.0.0.1 --directory \"{1}\"", port, serverFolder)) { UseShellExecute = false, RedirectStandardError = true });
                 for (int i = 0; !IsListening(port); i++)
                 {
                     Assert.True(i < 100, "the update server stand-in did not start");
@@ -121,20 +126,33 @@ namespace FWUpdate.Tests
             }
         }
 
-        [Fact]
-        public void UpdatesTheDeviceToTheNewestListedVersion()
+        // A second drive, found after the device, holds a Lumina newer than any listed version or a file of no known device: it stays as it was.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void UpdatesTheDeviceToTheNewestListedVersion(bool unknownSecondDevice)
         {
             byte[] oldFirmware = ConnectDevice("1.2");
             string backup = Path.Combine(appData, "FirmwareBackup", "Lumina12.bin");
             File.Delete(backup);
 
-            string text = RunUpdater(true);
+            using (DeviceDrive second = new DeviceDrive("2", "5.0"))
+            {
+                if (unknownSecondDevice)
+                {
+                    File.WriteAllBytes(Path.Combine(second.Folder, "firmware.bin"), new byte[0x108]);
+                }
+                byte[] secondFirmware = File.ReadAllBytes(Path.Combine(second.MountPoint, "firmware.bin"));
 
-            Assert.Contains("Found FENNOBEX device : Lumina, Firmware version : 1.2", text);
-            Assert.Contains("Uploading new version of the FENNOBEX firmware : Lumina Version 1.4.", text);
-            Assert.Contains("Please disconnect the USB cord from your FENNOBEX device.", text);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(drive.Stubs, "server", "Lumina14.bin")), ReadDrive());
-            Assert.Equal(oldFirmware, File.ReadAllBytes(backup));
+                string text = RunUpdater(Path.Combine(drive.Stubs, "server"));
+
+                Assert.Contains("Found FENNOBEX device : Lumina, Firmware version : 1.2", text);
+                Assert.Contains("Uploading new version of the FENNOBEX firmware : Lumina Version 1.4.", text);
+                Assert.Contains("Please disconnect the USB cord from your FENNOBEX device.", text);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(drive.Stubs, "server", "Lumina14.bin")), ReadDrive());
+                Assert.Equal(oldFirmware, File.ReadAllBytes(backup));
+                Assert.Equal(secondFirmware, File.ReadAllBytes(Path.Combine(second.MountPoint, "firmware.bin")));
+            }
         }
 
         [Fact]
@@ -143,7 +161,7 @@ namespace FWUpdate.Tests
             byte[] firmware = ConnectDevice("5.0");
             Array.ForEach(Directory.GetFiles(appData, "*.bin"), File.Delete);
 
-            string text = RunUpdater(true);
+            string text = RunUpdater(Path.Combine(drive.Stubs, "server"));
 
             Assert.Contains("Your FENNOBEX device does not need an update at this time.", text);
             Assert.Equal(firmware, ReadDrive());
@@ -155,7 +173,7 @@ namespace FWUpdate.Tests
         {
             byte[] firmware = ConnectDevice("1.2");
 
-            string text = RunUpdater(false);
+            string text = RunUpdater(null);
 
             Assert.Contains("FENNOBEX server is unavailable at this time.", text);
             Assert.Equal(firmware, ReadDrive());
@@ -173,7 +191,7 @@ namespace FWUpdate.Tests
                 File.WriteAllBytes(firmware, new byte[0x108]);
             }
 
-            string text = RunUpdater(false);
+            string text = RunUpdater(null);
 
             Assert.Contains("No FENNOBEX devices detected.", text);
             Assert.DoesNotContain("Found FENNOBEX device", text);
