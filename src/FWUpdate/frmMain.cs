@@ -121,7 +121,16 @@ namespace FWUpdate
             
             req.Credentials = credCache;
 
-            HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+            HttpWebResponse resp;
+            try
+            {
+                resp = (HttpWebResponse)req.GetResponse();
+            }
+            catch (WebException)
+            {
+                richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
+                return false;
+            }
 
             if (resp.StatusCode == HttpStatusCode.OK)
             {

@@ -168,12 +168,21 @@ namespace FWUpdate.Tests
             Assert.Empty(Directory.GetFiles(appData, "*.bin"));
         }
 
-        [Fact]
-        public void ReportsAnUnavailableServer()
+        // Without the server, or with a server that lists the versions but lacks their images.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ReportsAnUnavailableServer(bool versionsOnly)
         {
             byte[] firmware = ConnectDevice("1.2");
+            string server = null;
+            if (versionsOnly)
+            {
+                server = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "versions-only")).FullName;
+                File.Copy(Path.Combine(drive.Stubs, "server", "versions.txt"), Path.Combine(server, "versions.txt"), true);
+            }
 
-            string text = RunUpdater(null);
+            string text = RunUpdater(server);
 
             Assert.Contains("FENNOBEX server is unavailable at this time.", text);
             Assert.Equal(firmware, ReadDrive());
