@@ -240,7 +240,7 @@ namespace FWUpdate
                 {
                     richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
                 }
-                else if (((HttpWebResponse)wex.Response).StatusCode == HttpStatusCode.NotFound)
+                else
                 {
                     richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
                 }
