@@ -17,6 +17,11 @@ namespace FWUpdate
             {
                 components.Dispose();
             }
+            if (disposing && (mutex != null))
+            {
+                mutex.ReleaseMutex();
+                mutex.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -29,6 +29,8 @@ namespace FWUpdate
         private bool boldFontSelected = false;
         // True if we are installing over the same version / subversion.
         private bool reinstallSameVersion = false;
+        // Held while the window is open, so that a second instance stops at start.
+        private Mutex mutex;
         
         public frmMain()
         {
@@ -37,7 +39,7 @@ namespace FWUpdate
 
         private void Form1_Load(object sender, EventArgs e)
         {
-            using(Mutex mutex = new Mutex(false, "FENNOBEXFirmwareUpdater"))
+            mutex = new Mutex(false, "FENNOBEXFirmwareUpdater");
             {
                 if(!mutex.WaitOne(0, false))
                 {
