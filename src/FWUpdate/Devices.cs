@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 
 namespace FWUpdate
 {
@@ -15,7 +14,7 @@ namespace FWUpdate
             Device lumina = new Device();
             lumina.ShortName = "Lumina";
             lumina.LongName = "Lumina";
-            lumina.IdentOffset = int.Parse("100", NumberStyles.HexNumber);
+            lumina.IdentOffset = 0x100;
             deviceList.Add(lumina.ShortName, lumina);
         }
         public Dictionary<string, Device> GetDeviceList()
