@@ -23,9 +23,7 @@ namespace FWUpdate
         }
         public static Devices InitDeviceList()
         {
-            Devices dev = new Devices();
-
-            return dev;
+            return new Devices();
         }
         public Device GetByShortName(string shortName)
         {
