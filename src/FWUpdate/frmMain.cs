@@ -336,13 +336,13 @@ namespace FWUpdate
                 {
                     reader.BaseStream.Seek(knownDevices.GetByShortName(dev.Key).IdentOffset, SeekOrigin.Begin);
                     byte[] readData = reader.ReadBytes(0x8);
-                    string deviceConnectionString = System.Text.Encoding.ASCII.GetString(readData);
-                    if (deviceConnectionString.ToLower().StartsWith(dev.Key.ToLower()))
+                    string deviceIdent = System.Text.Encoding.ASCII.GetString(readData);
+                    if (deviceIdent.ToLower().StartsWith(dev.Key.ToLower()))
                     {
-                        currentVersion.DeviceName = deviceConnectionString.Substring(0, 6);
-                        currentVersion.VersionString = deviceConnectionString.Substring(6, 1) + "." + deviceConnectionString.Substring(7, 1);
-                        currentVersion.VersionMajor = int.Parse(deviceConnectionString.Substring(6, 1));
-                        currentVersion.VersionMinor = int.Parse(deviceConnectionString.Substring(7, 1));
+                        currentVersion.DeviceName = deviceIdent.Substring(0, 6);
+                        currentVersion.VersionString = deviceIdent.Substring(6, 1) + "." + deviceIdent.Substring(7, 1);
+                        currentVersion.VersionMajor = int.Parse(deviceIdent.Substring(6, 1));
+                        currentVersion.VersionMinor = int.Parse(deviceIdent.Substring(7, 1));
                         return true;
                     }
                 }
