@@ -266,18 +266,18 @@ namespace FWUpdate
             versionToUpdate = new FirmwareInfo();
             reinstallSameVersion = false;
             String[] splitResp = targetResponse.Split(new char[] { '\n' });
-            foreach (string uriInfo in splitResp)
+            foreach (string versionLine in splitResp)
             {
-                if (!string.IsNullOrWhiteSpace(uriInfo))
+                if (!string.IsNullOrWhiteSpace(versionLine))
                 {
                     string versionRegex = @"(\w+),(\d\.\d),(\w+\.\w+)";
 
-                    if (Regex.Match(uriInfo, versionRegex).Success)
+                    if (Regex.Match(versionLine, versionRegex).Success)
                     {
-                        String[] splitBreak = uriInfo.Split(new char[] { ',' });
-                        String thisDeviceName = splitBreak[0];
-                        int majorVersion = int.Parse(splitBreak[1].Split(new char[] { '.' })[0]);
-                        int minorVersion = int.Parse(splitBreak[1].Split(new char[] { '.' })[1]);
+                        String[] versionFields = versionLine.Split(new char[] { ',' });
+                        String thisDeviceName = versionFields[0];
+                        int majorVersion = int.Parse(versionFields[1].Split(new char[] { '.' })[0]);
+                        int minorVersion = int.Parse(versionFields[1].Split(new char[] { '.' })[1]);
                         FirmwareInfo loadedFirmware = new FirmwareInfo();
 
                         if (thisDeviceName.ToLower() == connectedDevice.DeviceName.ToLower())
