@@ -155,7 +155,7 @@ namespace FWUpdate
             resp.Close();
             if (responseBuffer.Length != 0)
             {
-                using (BinaryWriter writer = (new BinaryWriter(File.Open(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), APP_DATA_PATH) + versionToUpdate.GetFirmwareFilename(), FileMode.Create))))
+                using (BinaryWriter writer = new BinaryWriter(File.Open(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), APP_DATA_PATH) + versionToUpdate.GetFirmwareFilename(), FileMode.Create)))
                 {
                     writer.Write(responseBuffer);
                     writer.Close();
