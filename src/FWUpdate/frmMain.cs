@@ -236,16 +236,9 @@ namespace FWUpdate
             {
                 resp = (HttpWebResponse)req.GetResponse();
             }
-            catch (WebException wex)
+            catch (WebException)
             {
-                if (wex.Response == null)
-                {
-                    richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
-                }
-                else
-                {
-                    richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
-                }
+                richTextBox1.SelectedText += "\n\nFENNOBEX server is unavailable at this time.\n\n\n";
                 return false;
             }
             catch (Exception)
